@@ -1,0 +1,39 @@
+using System;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+
+namespace ZatcaCLR
+{
+    public class ParseCertificateMiddleware:Middleware
+    {
+        public override void Execute(EInvoice invoice)
+        {
+            var result = new Result("Parse Certificate");
+
+            invoice.Result.Steps.Add(result);
+            try
+            {
+                // The UTF-8 bytes of the certificate text must be something X509Certificate2 can
+                // read. Otherwise the catch records the failure.
+                X509Certificate2 x509Certificate2 = new X509Certificate2(Encoding.UTF8.GetBytes(invoice.Certificate));
+                //The Variable x509Certificate2 will host the value of the decoded certificate.
+                //Get the x509Certificate2 in Base64 Format to be used as the value of
+                //Certificate element in EInvoice XML.
+                byte[] ssss = x509Certificate2.Export(X509ContentType.Cert);
+                // InsertLineBreaks wraps the Base64 text every 76 characters.
+                string certBase64 = Convert.ToBase64String(ssss, Base64FormattingOptions.InsertLineBreaks);
+                invoice.ParsedCertificate = x509Certificate2;
+                result.ResultedValue = certBase64;
+                result.IsValid = true;
+            }
+            catch (Exception)
+            {
+                // The exception detail is dropped and only this fixed message is kept.
+                // ParsedCertificate stays null, and the chain continues.
+                result.Errors.Add("Parsing EInvoice Certificate");
+            }
+
+            base.Execute(invoice);
+        }
+    }
+}
