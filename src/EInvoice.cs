@@ -136,22 +136,27 @@ namespace ZatcaCLR
 
         public string SellerName
         {
+            get { return GetValue(document, "cac:AccountingSupplierParty/cac:Party/cac:PartyLegalEntity/cbc:RegistrationName"); }
             set { }
         }
         public string VatRegisteration
         {
+            get { return GetValue(document, "cac:AccountingSupplierParty/cac:Party/cac:PartyTaxScheme/cbc:CompanyID"); }
             set { }
         }
         public string InvoiceTotal
         {
+            get { return GetValue(document, "cac:LegalMonetaryTotal/cbc:TaxInclusiveAmount"); }
             set { }
         }
         public string PayableAmount
         {
+            get { return GetValue(document, "cac:LegalMonetaryTotal/cbc:PayableAmount"); }
             set { }
         }
         public string VatTotal
         {
+            get { return GetValue(document, "cac:TaxTotal/cbc:TaxAmount"); }
             set { }
         }
         public string InvoiceCertificate
@@ -160,14 +165,17 @@ namespace ZatcaCLR
         }
         public string Signature
         {
+            get { return GetValue(document, "//ds:SignatureValue"); }
             set { }
         }
         public string QR
         {
+            get { return GetValue(document, "cac:AdditionalDocumentReference[cbc:ID='QR']/cac:Attachment/cbc:EmbeddedDocumentBinaryObject"); }
             set { }
         }
         public string Hash
         {
+            get { return GetValue(document, "//ds:Reference[@Id='invoiceSignedData']/ds:DigestValue"); }
             set { }
         }
         public string Uuid
@@ -176,12 +184,46 @@ namespace ZatcaCLR
         }
         public string InvoicePIH
         {
+            get { return GetValue(document, "cac:AdditionalDocumentReference[cbc:ID='PIH']/cac:Attachment/cbc:EmbeddedDocumentBinaryObject"); }
             set { }
         }
         public bool IsSimplified
         {
+            get { return GetValue(document, "cbc:InvoiceTypeCode/@name").StartsWith("02"); }
             set { }
         }
+        /// <summary>
+        /// The issue date and time as one time stamp, IssueDate "T" IssueTime.
+        /// </summary>
+        public string GetIssueDateTimeString()
+        {
+            return GetIssueDateTimeString(document);
+        }
+
+        internal static string GetIssueDateTimeString(XmlDocument document)
+        {
+            return GetValue(document, "cbc:IssueDate") + "T" + GetValue(document, "cbc:IssueTime");
+        }
+
+        /// <summary>
+        /// The text of the first node the path selects from the root element, or "" when there is none.
+        /// </summary>
+        internal static string GetValue(XmlDocument document, string xpath)
+        {
+            XmlNode node = SelectNode(document, xpath);
+            return node != null ? node.InnerText : "";
+        }
+
+        internal static XmlNode SelectNode(XmlDocument document, string xpath)
+        {
+            var namespaces = new XmlNamespaceManager(document.NameTable);
+            namespaces.AddNamespace("cac", "urn:oasis:names:specification:ubl:schema:xsd:CommonAggregateComponents-2");
+            namespaces.AddNamespace("cbc", "urn:oasis:names:specification:ubl:schema:xsd:CommonBasicComponents-2");
+            namespaces.AddNamespace("ds", "http://www.w3.org/2000/09/xmldsig#");
+            namespaces.AddNamespace("xades", "http://uri.etsi.org/01903/v1.3.2#");
+            return document.DocumentElement.SelectSingleNode(xpath, namespaces);
+        }
+
         /// <summary>
         /// Each step appends its own Result to Steps in the order the steps run.
         /// </summary>

@@ -25,6 +25,7 @@ namespace ZatcaCLR
             smpExecutor.AddMiddleware<ParseCertificateMiddleware>();
             smpExecutor.AddMiddleware<GenerateQRMiddleware>();
             smpExecutor.AddMiddleware<ValidateQRCodeMiddleware>();
+            smpExecutor.AddMiddleware<ValidateSignatureMiddleware>();
             smpExecutor.AddMiddleware<ValidatePIHMiddleware>();
 
             //SET STD VALIDATION ORDER

@@ -8,11 +8,30 @@ using System.Text;
 namespace ZatcaCLR
 {
     /// <summary>
-    /// Builds a TLV payload for the QR code. It has no Execute override, so in a chain it only
-    /// passes the invoice on.
+    /// Builds a TLV payload for the QR code from tags 1 to 7 of the invoice, stores it in
+    /// EInvoice.GeneratedQR and passes the invoice on.
     /// </summary>
     public class GenerateQRMiddleware: Middleware
     {
+        public override void Execute(EInvoice invoice)
+        {
+            var result = new Result("Generate EInvoice QR");
+
+            invoice.Result.Steps.Add(result);
+            try
+            {
+                invoice.GeneratedQR = GenerateQrCodeFromValues(GetInvoiceDetails(invoice));
+                result.ResultedValue = invoice.GeneratedQR;
+                result.IsValid = true;
+            }
+            catch (Exception ex)
+            {
+                result.Errors.Add(ex.Message);
+            }
+
+            base.Execute(invoice);
+        }
+
         /// <summary>
         /// SortedDictionary keeps the tags in ascending order, so the TLV output follows tag order.
         /// Add throws on a duplicate tag.
@@ -30,10 +49,14 @@ namespace ZatcaCLR
             //[3]	Time Stamp of the Invoice (date and time)
             //Combination of BT-2 and BT-3 
             tags.Add(3, Encoding.UTF8.GetBytes(invoice.GetIssueDateTimeString()));
-            tags.Add(4, Encoding.UTF8.GetBytes(invoice.SellerName));
-            tags.Add(5, Encoding.UTF8.GetBytes(invoice.SellerName));
-            tags.Add(6, Encoding.UTF8.GetBytes(invoice.SellerName));
-            tags.Add(7, Encoding.UTF8.GetBytes(invoice.SellerName));
+            //[4]	Invoice Total (with VAT)
+            tags.Add(4, Encoding.UTF8.GetBytes(invoice.InvoiceTotal));
+            //[5]	VAT Total
+            tags.Add(5, Encoding.UTF8.GetBytes(invoice.VatTotal));
+            //[6]	Hash of the XML invoice
+            tags.Add(6, Encoding.UTF8.GetBytes(invoice.Hash));
+            //[7]	ECDSA signature value
+            tags.Add(7, Encoding.UTF8.GetBytes(invoice.Signature));
 
             return tags;
         }

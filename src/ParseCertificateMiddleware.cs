@@ -13,9 +13,9 @@ namespace ZatcaCLR
             invoice.Result.Steps.Add(result);
             try
             {
-                // The UTF-8 bytes of the certificate text must be something X509Certificate2 can
-                // read. Otherwise the catch records the failure.
-                X509Certificate2 x509Certificate2 = new X509Certificate2(Encoding.UTF8.GetBytes(invoice.Certificate));
+                // The certificate text is the Base64 of the DER certificate. Text that is not Base64
+                // or not a certificate leaves the failure to the catch.
+                X509Certificate2 x509Certificate2 = new X509Certificate2(Convert.FromBase64String(invoice.Certificate));
                 //The Variable x509Certificate2 will host the value of the decoded certificate.
                 //Get the x509Certificate2 in Base64 Format to be used as the value of
                 //Certificate element in EInvoice XML.

@@ -125,7 +125,7 @@ namespace ZatcaCLR
         }
 
         /// <summary>
-        /// Returns the first step whose Name matches. Gives an empty string when Steps is null,
+        /// Returns the first step whose Operation matches. Gives an empty string when Steps is null,
         /// nothing matches, or the matched value is null.
         /// </summary>
         public string GetStepValue(string name)
@@ -134,7 +134,7 @@ namespace ZatcaCLR
             {
                 foreach (var item in steps)
                 {
-                    if (item.name == name)
+                    if (item.operation == name)
                     {
                         var value = item.resultedValue;
                         return value != null ? value : "";

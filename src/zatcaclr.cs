@@ -34,7 +34,7 @@ namespace ZatcaCLR
 				result.Errors.Add("Invalid invoice XML content");
 			}
 			string operation = ((invoice.IsSimplified) ? "Simplified" : "Standard");
-			result.Operation = " (" + operation + " EInvoice)";
+			result.Operation += " (" + operation + " EInvoice)";
 			result.IsValid = result.Errors.Count == 0;
 			base.Execute(invoice);
 		}
@@ -345,6 +345,14 @@ namespace ZatcaCLR
 {
 	public class SchematronFirstMiddleware : Middleware
 	{
+		public override void Execute(EInvoice invoice)
+		{
+			Result result = new Result("Validate EN Schematron");
+			invoice.Result.Steps.Add(result);
+			ValidateSchematrons(result, invoice, Utility.GetResourceString(1001, 100101));
+			base.Execute(invoice);
+		}
+
 		private void ValidateSchematrons(Result result, EInvoice invoice, string xsl)
 		{
 			try
@@ -431,6 +439,14 @@ namespace ZatcaCLR
 {
 	public class SchematronSecondMiddleware : Middleware
 	{
+		public override void Execute(EInvoice invoice)
+		{
+			Result result = new Result("Validate KSA Schematron");
+			invoice.Result.Steps.Add(result);
+			ValidateSchematrons(result, invoice, Utility.GetResourceString(1001, 100102));
+			base.Execute(invoice);
+		}
+
 		private void ValidateSchematrons(Result result, EInvoice invoice, string xsl)
 		{
 			try
