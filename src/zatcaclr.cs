@@ -69,7 +69,7 @@ namespace ZatcaCLR
 				XmlReaderSettings xmlReaderSettings = new XmlReaderSettings();
 				xmlReaderSettings.DtdProcessing = DtdProcessing.Parse;
 				xmlReaderSettings.XmlResolver = null;
-				xmlReaderSettings.ValidationType = ValidationType.DTD;
+				xmlReaderSettings.ValidationType = ValidationType.Schema;
 				xmlReaderSettings.ValidationEventHandler += EventHandler;
 				XmlReader xmlReaderFromStream = XmlReader.Create(Utility.GetResourceStream(1000, 100001));
 				xmlReaderSettings.Schemas.Add("urn:oasis:names:specification:ubl:schema:xsd:Invoice-2", xmlReaderFromStream);
@@ -104,7 +104,7 @@ namespace ZatcaCLR
 				while (xmlReader.Read())
 				{
 				}
-				result.IsValid = true;
+				result.IsValid = result.Errors.Count == 0;
 			}
 			catch (Exception)
 			{

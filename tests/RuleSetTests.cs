@@ -17,6 +17,15 @@ namespace ZatcaCLR.Tests
             Assert.All(result.Steps, step => Assert.Empty(step.Warnings));
         }
 
+        [Fact]
+        public void ElementOutsideTheUblNamespacesFailsTheXsdStep()
+        {
+            var step = Step(Validate(Standard.Replace("<cbc:ProfileID>reporting:1.0</cbc:ProfileID>", "<ProfileID>reporting:1.0</ProfileID>")), "Validate XSD");
+
+            Assert.NotEmpty(step.Errors);
+            Assert.False(step.IsValid);
+        }
+
         [Theory]
         [InlineData("<cbc:ID>SME00010</cbc:ID>", "", "Validate EN Schematron", "BR-02", false,
             "/Invoice[1]")]
