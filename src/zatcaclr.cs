@@ -49,14 +49,9 @@ namespace ZatcaCLR
 
 		private void EventHandler(object sender, ValidationEventArgs e)
 		{
-			if (e.Severity != XmlSeverityType.Error)
-			{
-				GC.KeepAlive(this);
-			}
-			else
+			if (e.Severity == XmlSeverityType.Error)
 			{
 				result.Errors.Add("CODE: SAXParseException, MESSAGE: Schema validation failed; XML does not comply with UBL 2.1 standards in line with ZATCA specifications");
-				GC.KeepAlive(this);
 			}
 		}
 
@@ -404,7 +399,6 @@ namespace ZatcaCLR
 				result.Errors.Add(ex.GetType().ToString() + ": " + ex.Message);
 			}
 			result.IsValid = result.Errors.Count == 0;
-			GC.KeepAlive(this);
 		}
 
 		private string GetMessage(Saxon.Api.XdmNode node)
@@ -416,7 +410,6 @@ namespace ZatcaCLR
 			IEnumerable<Saxon.Api.XdmNode> enumerable = node.Children();
 			if (enumerable == null)
 			{
-				GC.KeepAlive(this);
 				return null;
 			}
 			string attributeValue = node.GetAttributeValue("id").Trim();
@@ -424,12 +417,9 @@ namespace ZatcaCLR
 			{
 				if (item.NodeName.LocalName == "text")
 				{
-					string result = "CODE: " + attributeValue + ", MESSAGE: " + item.StringValue.Trim() + "\n";
-					GC.KeepAlive(this);
-					return result;
+					return "CODE: " + attributeValue + ", MESSAGE: " + item.StringValue.Trim() + "\n";
 				}
 			}
-			GC.KeepAlive(this);
 			return null;
 		}
 	}
@@ -498,7 +488,6 @@ namespace ZatcaCLR
 				result.Errors.Add(ex.GetType().ToString() + ": " + ex.Message);
 			}
 			result.IsValid = result.Errors.Count == 0;
-			GC.KeepAlive(this);
 		}
 
 		private string GetMessage(Saxon.Api.XdmNode node)
@@ -510,7 +499,6 @@ namespace ZatcaCLR
 			IEnumerable<Saxon.Api.XdmNode> enumerable = node.Children();
 			if (enumerable == null)
 			{
-				GC.KeepAlive(this);
 				return null;
 			}
 			string attributeValue = node.GetAttributeValue("id").Trim();
@@ -518,12 +506,9 @@ namespace ZatcaCLR
 			{
 				if (item.NodeName.LocalName == "text")
 				{
-					string result = "CODE: " + attributeValue + ", MESSAGE: " + item.StringValue.Trim() + "\n";
-					GC.KeepAlive(this);
-					return result;
+					return "CODE: " + attributeValue + ", MESSAGE: " + item.StringValue.Trim() + "\n";
 				}
 			}
-			GC.KeepAlive(this);
 			return null;
 		}
 	}
