@@ -15,12 +15,7 @@ namespace ZatcaCLR
         public CoRExecutor AddMiddleware<T>()
               where T : Middleware, new()
         {
-            T ct;
-            // T is a class, so default(T) is always null and a new instance is always built.
-            if (default(T) != null)
-                ct = default(T);
-            else
-                ct = new T();
+            T ct = new T();
             if (COTs.Count > 0)
                 COTs.Last().SetNext(ct);
             COTs.Add(ct);
