@@ -26,9 +26,8 @@ namespace ZatcaCLR
         public EInvoice(string xml, string crt, string key, string pih)
         {
             this.result = new Result();
-            XmlDocument xmlDocument = new XmlDocument();
-            this.document = xmlDocument;
-            xmlDocument.LoadXml(xml);
+            this.document = new XmlDocument();
+            this.document.LoadXml(xml);
             this.certificate = crt;
             this.privateKey = key;
             this.pih = pih;
@@ -38,7 +37,7 @@ namespace ZatcaCLR
         /// Leaves PIH null.
         /// </summary>
         public EInvoice(string xml, string crt, string key)
-            : this(xml, crt, key, (string)null)
+            : this(xml, crt, key, null)
         {
         }
 

@@ -19,9 +19,9 @@ namespace ZatcaCLR
                 //The Variable x509Certificate2 will host the value of the decoded certificate.
                 //Get the x509Certificate2 in Base64 Format to be used as the value of
                 //Certificate element in EInvoice XML.
-                byte[] ssss = x509Certificate2.Export(X509ContentType.Cert);
+                byte[] rawCertificate = x509Certificate2.Export(X509ContentType.Cert);
                 // InsertLineBreaks wraps the Base64 text every 76 characters.
-                string certBase64 = Convert.ToBase64String(ssss, Base64FormattingOptions.InsertLineBreaks);
+                string certBase64 = Convert.ToBase64String(rawCertificate, Base64FormattingOptions.InsertLineBreaks);
                 invoice.ParsedCertificate = x509Certificate2;
                 result.ResultedValue = certBase64;
                 result.IsValid = true;

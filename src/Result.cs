@@ -26,8 +26,7 @@ namespace ZatcaCLR
         /// </summary>
         public unsafe Result(sbyte* operation) : this()
         {
-            string text = new string(operation);
-            this.operation = text;
+            this.operation = new string(operation);
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace ZatcaCLR
 			{
 				result.Errors.Add("Invalid invoice XML content");
 			}
-			string operation = ((invoice.IsSimplified) ? "Simplified" : "Standard");
+			string operation = invoice.IsSimplified ? "Simplified" : "Standard";
 			result.Operation += " (" + operation + " EInvoice)";
 			result.IsValid = result.Errors.Count == 0;
 			base.Execute(invoice);
@@ -57,8 +57,8 @@ namespace ZatcaCLR
 
 		public override void Execute(EInvoice invoice)
 		{
-			Result stepResult = (result = new Result("Validate XSD"));
-			invoice.Result.Steps.Add(stepResult);
+			result = new Result("Validate XSD");
+			invoice.Result.Steps.Add(result);
 			try
 			{
 				XmlReaderSettings xmlReaderSettings = new XmlReaderSettings();
@@ -72,7 +72,6 @@ namespace ZatcaCLR
 				xmlReaderSettings.Schemas.Add("urn:oasis:names:specification:ubl:schema:xsd:CommonExtensionComponents-2", xmlReaderFromStream);
 				xmlReaderFromStream = XmlReader.Create(Utility.GetResourceStream(1000, 100003));
 				xmlReaderSettings.Schemas.Add("urn:oasis:names:specification:ubl:schema:xsd:CommonBasicComponents-2", xmlReaderFromStream);
-				string fileText = Utility.GetResourceString(1000, 100004);
 				xmlReaderFromStream = XmlReader.Create(Utility.GetResourceStream(1000, 100004));
 				xmlReaderSettings.Schemas.Add("urn:oasis:names:specification:ubl:schema:xsd:CommonAggregateComponents-2", xmlReaderFromStream);
 				xmlReaderFromStream = XmlReader.Create(Utility.GetResourceStream(1000, 100005));
@@ -365,9 +364,8 @@ namespace ZatcaCLR
 				xsltTransformer.Run(destination);
 				foreach (Saxon.Api.XdmNode item in destination.XdmNode.Children())
 				{
-					foreach (Saxon.Api.XdmNode child in item.Children())
+					foreach (Saxon.Api.XdmNode assertNode in item.Children())
 					{
-						Saxon.Api.XdmNode assertNode = child;
 						if (assertNode.NodeName?.LocalName.Equals("failed-assert") == true)
 						{
 							string flag = assertNode?.GetAttributeValue("flag").Trim().ToLowerInvariant();
@@ -454,9 +452,8 @@ namespace ZatcaCLR
 				xsltTransformer.Run(destination);
 				foreach (Saxon.Api.XdmNode item in destination.XdmNode.Children())
 				{
-					foreach (Saxon.Api.XdmNode child in item.Children())
+					foreach (Saxon.Api.XdmNode assertNode in item.Children())
 					{
-						Saxon.Api.XdmNode assertNode = child;
 						if (assertNode.NodeName?.LocalName.Equals("failed-assert") == true)
 						{
 							string flag = assertNode?.GetAttributeValue("flag").Trim().ToLowerInvariant();
