@@ -375,7 +375,7 @@ namespace ZatcaCLR
 								string message = GetMessage(assertNode);
 								if (!string.IsNullOrEmpty(location))
 								{
-									string xpath = Module1.ConvertClarkNotationToXPath(location);
+									string xpath = SchematronLocation.ConvertClarkNotationToXPath(location);
 									message = message + " (Location: " + xpath + ")";
 								}
 								if (flag.Equals("error"))
@@ -463,7 +463,7 @@ namespace ZatcaCLR
 								string message = GetMessage(assertNode);
 								if (!string.IsNullOrEmpty(location))
 								{
-									string xpath = Module1.ConvertClarkNotationToXPath(location);
+									string xpath = SchematronLocation.ConvertClarkNotationToXPath(location);
 									message = message + " (Location: " + xpath + ")";
 								}
 								if (flag.Equals("error"))

@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 
 namespace ZatcaCLR
 {
-    public static class Module1
+    public static class SchematronLocation
     {
         private static readonly Dictionary<string, string> Prefixes = new Dictionary<string, string>
         {
